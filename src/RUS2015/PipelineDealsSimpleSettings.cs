@@ -1,0 +1,9 @@
+namespace BravaLor.Datasources.PipelineDeals.RUS2015
+{
+    /// <summary>
+    /// Holds only the API key inherited from the base settings.
+    /// </summary>
+    public class PipelineDealsSimpleSettings : PipelineDealsSettingsBase
+    {
+    }
+}
