@@ -130,9 +130,7 @@ namespace BravaLor.Datasources.PipelineDeals.RUS2015
 
 
 
-                var builder = new UriBuilder("https://api.pipelinedeals.com");
-                builder.Scheme = "https";
-                builder.Port = 443;
+                var builder = new UriBuilder(_settings.ApiUrl);
                 builder.Path = _endpoint.ApiRequest;
                 var qs = HttpUtility.ParseQueryString(builder.Query);
                 qs["page"] = _pageOffset.ToString();

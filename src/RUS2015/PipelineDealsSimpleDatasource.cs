@@ -214,10 +214,9 @@ namespace BravaLor.Datasources.PipelineDeals.RUS2015
                 string firstname = Person["first_name"].ToString();
                 string lastname = Person["last_name"].ToString();
 
-                // A first name alone keeps a trailing space; with both empty, DisplayName stays
-                // null.
-                if (!string.IsNullOrEmpty(firstname)) DisplayName += firstname + " ";
-                if (!string.IsNullOrEmpty(lastname)) DisplayName += lastname;
+                // The space goes only between two names; with both empty, DisplayName stays null.
+                if (!string.IsNullOrEmpty(firstname)) DisplayName += firstname;
+                if (!string.IsNullOrEmpty(lastname)) DisplayName += (DisplayName == null ? "" : " ") + lastname;
 
                 this.Type = "Person";
                 this.PopUpUri = string.Format(constPopupUrlBase, "people", Identifier);
