@@ -2,6 +2,7 @@
 // data file ({"companies": [...], "people": [...]}) page by page on 127.0.0.1, as
 // GET /api/v3/<array>.json?page=&per_page=&api_key=, and answers 401 to a missing or wrong key.
 // Start: PipelineDealsApi PORT API_KEY DATA_FILE
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
@@ -94,7 +95,7 @@ namespace PipelineDealsApi
 
         private static void Send(HttpListenerContext Context, int StatusCode, JObject Body)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(Body.ToString());
+            byte[] bytes = Encoding.UTF8.GetBytes(Body.ToString(Formatting.None));
             Context.Response.StatusCode = StatusCode;
             Context.Response.ContentType = "application/json";
             Context.Response.OutputStream.Write(bytes, 0, bytes.Length);
