@@ -1,9 +1,7 @@
 using BravaLor.Datasources.DelphiComDll;
+using BravaLor.Datasources.DelphiComDll.Interface;
 using System;
 using System.Runtime.InteropServices;
-using RUS2015ns = BravaLor.Datasources.RUS2015;
-using DCDns = BravaLor.Datasources.DelphiComDll;
-using DCDIns = BravaLor.Datasources.DelphiComDll.Interface;
 
 namespace BravaLor.Datasources.PipelineDeals.DelphiComDll
 {
@@ -13,7 +11,7 @@ namespace BravaLor.Datasources.PipelineDeals.DelphiComDll
     /// </summary>
     [ComVisible(true)]
     [ClassInterface(ClassInterfaceType.None)]
-    [ComSourceInterfaces(typeof(DCDIns.IDatasourceDelphiComDllEvents))]
+    [ComSourceInterfaces(typeof(IDatasourceDelphiComDllEvents))]
     [Guid("2587171A-AC0D-4B27-9BEC-0E158771BC0B")]
     [ProgId("PipelineDeals")]
 
