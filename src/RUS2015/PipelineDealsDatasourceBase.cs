@@ -139,7 +139,7 @@ namespace BravaLor.Datasources.PipelineDeals.RUS2015
                 // logged below.
                 qs["api_key"] = _settings.ApiKey;
                 builder.Query = qs.ToString();
-                List<JToken> _serviceData = new List<JToken>();
+                List<JToken> serviceData = new List<JToken>();
                 fireLog(DatasourceLogLevel.Debug, $"Request json data from Uri: {builder.Uri.GetLeftPart(UriPartial.Path)}");
                 var webrequest = WebRequest.Create(builder.Uri) as HttpWebRequest;
                 webrequest.Accept = "application/json";
@@ -157,7 +157,7 @@ namespace BravaLor.Datasources.PipelineDeals.RUS2015
                         if (content != null)
                         {
 
-                            var e = content["entries"];
+                            var entries = content["entries"];
                             try
                             {
                                  // Any missing or non-numeric pagination total falls back to -1
@@ -170,13 +170,13 @@ namespace BravaLor.Datasources.PipelineDeals.RUS2015
                             }
                             // A single object is treated as one row; any other token type adds
                             // nothing, which then ends the download as a short page.
-                            switch (e.Type)
+                            switch (entries.Type)
                             {
                                 case JTokenType.Array:
-                                    _serviceData.AddRange(e);
+                                    serviceData.AddRange(entries);
                                     break;
                                 case JTokenType.Object:
-                                    _serviceData.Add(e);
+                                    serviceData.Add(entries);
                                     break;
                                 default:
                                     fireLog(DatasourceLogLevel.Warning, "Unexpected results from API");
@@ -212,16 +212,16 @@ namespace BravaLor.Datasources.PipelineDeals.RUS2015
 
                 // Short page means no further pages; an empty page also ends it, so an endpoint
                 // with zero rows stops after one request.
-                if (_serviceData.Count() < constApiLimit)
+                if (serviceData.Count() < constApiLimit)
                 {
                     _finishedDownloading = true;
                 }
                 _pageOffset++;
                 // Progress counts raw rows downloaded for this endpoint, not rows returned to the
                 // caller.
-                _progress += _serviceData.Count();
+                _progress += serviceData.Count();
                 fireDatasourceEndpointProgressInfo(_progress, totalEntries);
-                _unprocessedData.AddRange(_serviceData);
+                _unprocessedData.AddRange(serviceData);
 
             }
             //some leftover data or was everything downloaded?

@@ -83,16 +83,16 @@ namespace BravaLor.Datasources.PipelineDeals.RUS2015
             // dropped, so the loop keeps pulling.
             while (_data.Count < Portion & !_endpointsDone)
             {
-                IEnumerable<JToken> PipelineDeals = ReadNextDataFromPipelineDeals(Portion);
+                IEnumerable<JToken> entities = ReadNextDataFromPipelineDeals(Portion);
 
-                if (PipelineDeals!= null)
+                if (entities != null)
                 {
                     // Matches the endpoint names set in the base constructor; a name without a
                     // case yields no records.
                     switch (_endpointEnumerator.Current.Name)
                     {
                         case "Companies":
-                            foreach (var Company in PipelineDeals)
+                            foreach (var Company in entities)
                             {
                                 addIfValidRecord(new PipelineDealsCompanySimplePhoneRecord(Company, "fax"));
                                 addIfValidRecord(new PipelineDealsCompanySimplePhoneRecord(Company, "phone1"));
@@ -104,7 +104,7 @@ namespace BravaLor.Datasources.PipelineDeals.RUS2015
                             break;
                         case "People":
 
-                            foreach (var Person in PipelineDeals)
+                            foreach (var Person in entities)
                             {
                                 addIfValidRecord(new PipelineDealsPersonSimplePhoneRecord(Person, "fax"));
                                 addIfValidRecord(new PipelineDealsPersonSimplePhoneRecord(Person, "home_phone"));
@@ -275,10 +275,10 @@ namespace BravaLor.Datasources.PipelineDeals.RUS2015
         /// Folds the previous endpoint's final progress and total into the running sums before the
         /// new endpoint starts reporting.
         /// </summary>
-        private void initializeEndpoint(PipelineDealsEndpoint PipelineDealsEndpoint)
+        private void initializeEndpoint(PipelineDealsEndpoint Endpoint)
         {
-            fireLog(DatasourceLogLevel.Information, $"Read data from Endpoint \"{PipelineDealsEndpoint.Name}\"");
-            InitializePipelineDeals(_settings, PipelineDealsEndpoint);
+            fireLog(DatasourceLogLevel.Information, $"Read data from Endpoint \"{Endpoint.Name}\"");
+            InitializePipelineDeals(_settings, Endpoint);
             _progress += _endpointProgress;
             _totalRecords = _totalRecords + _endpointTotalRecords;
 
