@@ -212,20 +212,20 @@ namespace BravaLor.Datasources.PipelineDeals.RUS2015
 
                 // Short page means no further pages; an empty page also ends it, so an endpoint
                 // with zero rows stops after one request.
-                if (serviceData.Count() < constApiLimit)
+                if (serviceData.Count < constApiLimit)
                 {
                     _finishedDownloading = true;
                 }
                 _pageOffset++;
                 // Progress counts raw rows downloaded for this endpoint, not rows returned to the
                 // caller.
-                _progress += serviceData.Count();
+                _progress += serviceData.Count;
                 fireDatasourceEndpointProgressInfo(_progress, totalEntries);
                 _unprocessedData.AddRange(serviceData);
 
             }
             //some leftover data or was everything downloaded?
-            int unloadedCount = _unprocessedData.Count();
+            int unloadedCount = _unprocessedData.Count;
 
 
             int toRead = Portion;

@@ -46,7 +46,7 @@ namespace BravaLor.Datasources.PipelineDeals.RUS2015
 
             // Forwards per-endpoint progress as combined progress over all endpoints.
             OnEndpointProgressInfo += PipelineDealsSimpleDatasource_OnEndpointProgressInfo;
-            return JsonConvert.SerializeObject(_settings); ;
+            return JsonConvert.SerializeObject(_settings);
 
         }
 
@@ -81,7 +81,7 @@ namespace BravaLor.Datasources.PipelineDeals.RUS2015
         {
             // The inner read may return fewer records than Portion, because empty phone fields are
             // dropped, so the loop keeps pulling.
-            while (_data.Count < Portion & !_endpointsDone)
+            while (_data.Count < Portion && !_endpointsDone)
             {
                 IEnumerable<JToken> entities = ReadNextDataFromPipelineDeals(Portion);
 
@@ -136,7 +136,7 @@ namespace BravaLor.Datasources.PipelineDeals.RUS2015
 
             }
 
-            int dataCount = _data.Count();
+            int dataCount = _data.Count;
             //total readed data count> Portions --> Portions size of data
             int toRead = Portion;
             // Reading is marked finished only when every endpoint is done and this chunk takes the
